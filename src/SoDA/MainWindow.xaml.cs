@@ -362,7 +362,11 @@ namespace YouTubeSongSplitter
 
         private void DataGridTrackInfo_CellEditEnding(object? sender, System.Windows.Controls.DataGridCellEditEndingEventArgs e)
         {
-            DataGridTrackInfo.Items.Refresh();
+            Dispatcher.InvokeAsync(() =>
+            {
+                DataGridTrackInfo.CommitEdit(System.Windows.Controls.DataGridEditingUnit.Row, true);
+                DataGridTrackInfo.Items.Refresh();
+            });
         }
     }
 
