@@ -258,6 +258,12 @@ namespace YouTubeSongSplitter
                 ButtonDownload.IsEnabled = true;
                 ButtonDownload.Visibility = Visibility.Visible;
             }
+            if (e.Error != null)
+            {
+                ProgressLabel.Content = e.Error.Message;
+                ButtonDownload.Content = "Download";
+                Perform = (Perform == Jobs.InitializeTrackInfoFromTrackList) ? Jobs.NoTracklistFound : Perform;
+            }
         }
 
         private TracksInfo? _TracksInfo { get; set; } = null;
@@ -308,9 +314,9 @@ namespace YouTubeSongSplitter
 
         private void _MainWindow1_Drop(object sender, DragEventArgs e)
         {
-            if (Perform == Jobs.InitializeTrackInfo)
+            if (Perform == Jobs.InitializeTrackInfo && !_Worker.IsBusy)
             {
-                string? clip = e.Data.GetData("UnicodeText").ToString();
+                string? clip = e.Data.GetData("UnicodeText")?.ToString();
                 if (Uri.TryCreate(clip, UriKind.Absolute, out Uri? uri))
                 {
                     Perform = Jobs.InitializeTrackInfo;
@@ -318,7 +324,7 @@ namespace YouTubeSongSplitter
                     ButtonDownload.IsEnabled = false;
                 }
             }
-            else if (Perform == Jobs.NoTracklistFound)
+            else if (Perform == Jobs.NoTracklistFound && !_Worker.IsBusy && e.Data.GetDataPresent("UnicodeText"))
             {
                 string[] list = e.Data.GetData("UnicodeText").ToString().Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
                 Perform = Jobs.InitializeTrackInfoFromTrackList;
@@ -523,7 +529,7 @@ namespace YouTubeSongSplitter
                     string timeCode = element[0];
                     if(((timeCode.IndexOf(':') != -1) && (timeCode.IndexOf(':') == timeCode.LastIndexOf(':'))))
                     {
-                        timeCode = $"00:{timeCode}";
+                        timeCode = new TimeSpan(0, int.Parse(timeCode.Split(':')[0]), int.Parse(timeCode.Split(':')[1])).ToString();
                     }
                     _TimeCodeStart = TimeSpan.Parse(timeCode);
                     return _TimeCodeStart;

@@ -37,6 +37,7 @@ namespace SoDA.Tests
             Assert.False(TrackInfo.IsTimeCode("-1:00"));
             Assert.False(TrackInfo.IsTimeCode("12"));
             Assert.False(TrackInfo.IsTimeCode("1:02:03:04"));
+            Assert.Equal(new TimeSpan(1, 15, 0), new TrackInfo("75:00 Title", 1).TimeCodeStart());
 
             Assert.True(TrackInfo.IsTrackNumber("1."));
             Assert.False(TrackInfo.IsTrackNumber("1.5"));
