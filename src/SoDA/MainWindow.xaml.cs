@@ -50,7 +50,6 @@ namespace SoDA
         {
             string[] split = _VideoTitle.Split(" - ");
             string possibleArtist = string.Empty;
-            string artist = Artist();
 
             if (split.Length == 2)
             {
@@ -137,9 +136,9 @@ namespace YouTubeSongSplitter
             }
             if (Perform == Jobs.InitializeTrackInfo)
             {
-                if (e.Argument is Uri test) 
+                if (e.Argument is Uri uri)
                 {
-                    _Video = new YouTubeVideo(e.Argument as Uri, worker);
+                    _Video = new YouTubeVideo(uri, worker);
                     TracksInfo tracksInfo = _Video.TracksInfo();
                     e.Result = tracksInfo;
 
@@ -182,27 +181,21 @@ namespace YouTubeSongSplitter
             string progress = e.UserState.ToString();
             if ((Perform == Jobs.InitializeTrackInfo) && progress.EndsWith(".jpg", StringComparison.CurrentCultureIgnoreCase))
             {
-                System.Windows.Controls.Image image = new();
                 BitmapImage source = new BitmapImage();
                 source.BeginInit();
                 source.StreamSource = new FileStream(progress, FileMode.Open, FileAccess.Read);
                 source.EndInit();
-                image.Stretch = System.Windows.Media.Stretch.Fill;
-                image.Source = source;
-                ImageControl.Source = image.Source;
+                ImageControl.Source = source;
             }
             else
             {
                 if (ImageControlTop.Source is null && _Video.ChannelAvatars.Count > 0)
                 {
-                    System.Windows.Controls.Image image = new();
                     BitmapImage source = new BitmapImage();
                     source.BeginInit();
                     source.StreamSource = new FileStream(_Video.ChannelAvatars[0], FileMode.Open, FileAccess.Read);
                     source.EndInit();
-                    image.Stretch = System.Windows.Media.Stretch.Fill;
-                    image.Source = source;
-                    ImageControlTop.Source = image.Source;
+                    ImageControlTop.Source = source;
                     ImageControlTop.Width = source.Width;
                     ImageControlTop.Height = source.Height;
                 }
