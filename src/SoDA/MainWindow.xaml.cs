@@ -56,17 +56,17 @@ namespace SoDA
                 possibleArtist = split[0].Trim();
             }
 
-            bool checkTracks = true;
+            bool noTrackArtist = true;
             foreach (TrackInfo track in Tracks)
             {
                 if (!string.IsNullOrWhiteSpace(track.Artist()))
                 {
-                    checkTracks = false;
+                    noTrackArtist = false;
                     break;
                 }
             }
 
-            return (!checkTracks || (checkTracks && string.IsNullOrWhiteSpace(possibleArtist)));
+            return (!noTrackArtist || (noTrackArtist && string.IsNullOrWhiteSpace(possibleArtist)));
         }
 
         public string Artist()
@@ -410,8 +410,8 @@ namespace YouTubeSongSplitter
 
         public static bool IsTrackNumber(string test)
         {
-            string[] second = test.Split(':');
-            if (second.Length > 1)
+            string[] timeParts = test.Split(':');
+            if (timeParts.Length > 1)
             {
                 return false;
             }
@@ -493,7 +493,7 @@ namespace YouTubeSongSplitter
             if (!string.IsNullOrWhiteSpace(_Line))
             {
                 string[] split = _Line.Split(" ", StringSplitOptions.RemoveEmptyEntries);
-                List<string> element = new();
+                List<string> timeCodes = new();
                 foreach (string part in split)
                 {
                     if (part.Contains(':'))
@@ -512,14 +512,14 @@ namespace YouTubeSongSplitter
                             }
                             if (ok)
                             {
-                                element.Add(part);
+                                timeCodes.Add(part);
                             }
                         }
                     }
                 }
-                if (element.Count == 1)
+                if (timeCodes.Count == 1)
                 {
-                    string timeCode = element[0];
+                    string timeCode = timeCodes[0];
                     if(((timeCode.IndexOf(':') != -1) && (timeCode.IndexOf(':') == timeCode.LastIndexOf(':'))))
                     {
                         timeCode = new TimeSpan(0, int.Parse(timeCode.Split(':')[0]), int.Parse(timeCode.Split(':')[1])).ToString();
@@ -587,11 +587,11 @@ namespace YouTubeSongSplitter
 
             if (split.Length == 1)
             {
-                string[] element = split[0].Split(" ");
+                string[] words = split[0].Split(" ");
                 string title = string.Empty;
-                for (int i = 0; i < element.Length; i++)
+                for (int i = 0; i < words.Length; i++)
                 {
-                    string e = element[i];
+                    string e = words[i];
                     if (!IsTimeCode(e))
                     {
                         if(IsTrackNumber(e))
@@ -611,8 +611,8 @@ namespace YouTubeSongSplitter
             {
 
                 string title = string.Empty;
-                string[] element2 = split[1].Split(" ");
-                if (IsTimeCode(element2[0]))
+                string[] words = split[1].Split(" ");
+                if (IsTimeCode(words[0]))
                 {
                     foreach (string e in split[0].Split(" "))
                     {
@@ -628,7 +628,7 @@ namespace YouTubeSongSplitter
                 }
                 else
                 {
-                    foreach (string e in element2)
+                    foreach (string e in words)
                     {
                         if (!IsTimeCode(e))
                         {
